@@ -464,9 +464,9 @@ namespace MP3NetLibrary {
 
         /// <summary>
         /// Builds the base name for the extracted DLL from the assembly file name. The loop takes
-        /// the text after the last backslash, and the last four characters (the extension) are then
-        /// replaced by "_3.1.0.". Names of four characters or fewer keep no extension cut. An empty
-        /// result falls back to "valvatia".
+        /// the text after the last backslash or directory separator, and the last four characters
+        /// (the extension) are then replaced by "_3.1.0.". Names of four characters or fewer keep no
+        /// extension cut. An empty result falls back to "valvatia".
         /// </summary>
         string stripfilename() {
 
@@ -476,7 +476,7 @@ namespace MP3NetLibrary {
            string thefilename = thistype.Assembly.Location;
            string newname = "";
             for (int a = thefilename.Length - 1; a > -1; a--) {
-                if ('\\' == thefilename[a]) { break; }
+                if ('\\' == thefilename[a] || Path.DirectorySeparatorChar == thefilename[a]) { break; }
                 newname = thefilename[a].ToString() + newname;
 
             }
