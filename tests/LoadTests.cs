@@ -1,0 +1,19 @@
+using System.IO;
+using MP3NetLibrary;
+using Xunit;
+
+public class LoadTests
+{
+    [Fact]
+    public void NewControlLoadsItsEngineAndDisposeRemovesTheExtractedFile()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "ValvaTia");
+        RSPMP3Net player = new RSPMP3Net();
+        string[] extracted = Directory.GetFiles(folder, "MP3NetLib_3.1.0.*.dll");
+        Assert.NotEmpty(extracted);
+        Assert.Equal("00:00:00", player.GetLengthString);
+        Assert.True(player.IsPathFolder(folder));
+        player.Dispose();
+        foreach (string file in extracted) { Assert.False(File.Exists(file)); }
+    }
+}
