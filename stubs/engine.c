@@ -1126,6 +1126,9 @@ static int dispatch(const char *cmd, intptr_t a, intptr_t b, intptr_t c)
     if (!strcmp(cmd, "unloaddllnow")) {
         stop();
         v2_cleanup();
+        for (k = 0; k < 5; k++) { free(v1text[k]); free(v1stage[k]); v1text[k] = v1stage[k] = NULL; }
+        free(shuffle_given);
+        shuffle_given = NULL;
         while (ndbg) free(dbg[--ndbg]);
         return 0;
     }
@@ -1156,7 +1159,7 @@ static int dispatch(const char *cmd, intptr_t a, intptr_t b, intptr_t c)
     if (!strcmp(cmd, "loop")) { loopnext = 1; return 0; }
     if (!strcmp(cmd, "open")) return open_file(sa);
     if (!strcmp(cmd, "intreturn")) return state;
-    if (!strcmp(cmd, "pause")) { if (state == 1000 && !held) state = 1001; return 0; }
+    if (!strcmp(cmd, "pause")) { if (state == 1000) state = 1001; return 0; }
     if (!strcmp(cmd, "resume")) { held = 0; if (state == 1001) state = 1000; return 0; }
     if (!strcmp(cmd, "getthepauseflag_")) return state == 1001 || (state == 1000 && held);
     if (!strcmp(cmd, "cancel") || !strcmp(cmd, "closeplayer")) { stop(); return 0; }
