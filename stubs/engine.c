@@ -487,7 +487,9 @@ static int track_read(struct track *t, short *out, int frames)
     size_t got = 0, want = (size_t)frames * t->ch * 2;
     int i, n;
     if (t->mh) {
-        int r = mpg123_read(t->mh, (unsigned char *)out, want, &got);
+        int r;
+        do r = mpg123_read(t->mh, (unsigned char *)out, want, &got);
+        while (r == MPG123_NEW_FORMAT && !got);
         if (r != MPG123_OK && r != MPG123_DONE && r != MPG123_NEW_FORMAT && !got) return 0;
         return got / (t->ch * 2);
     }
@@ -968,7 +970,7 @@ static void *player(void *arg)
         }
         if (!buf) { frames = cur->rate / 20; buf = malloc(frames * cur->ch * sizeof *buf); }
         n = track_read(cur, buf, frames);
-        if (n <= 0 && loopcur && cur->pos > 0) {
+        if (n <= 0 && loopcur && cur->pos > 0 && !cur->src.stream) {
             track_seek(cur, 0);
             pthread_mutex_unlock(&mx);
             continue;
