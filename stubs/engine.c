@@ -753,16 +753,26 @@ static double volume_tag(const unsigned char *d, size_t n)
     return g;
 }
 
-static int write_volume_tag(const char *path, double gain)
+/* Reads the ID3v2 tag of a file into t: 1 when one was read, 0 when none, -1 when the file
+ * cannot be opened. */
+static int tag_load(const char *path, struct tag *t)
 {
     size_t n;
     unsigned char *d = read_file(path, &n);
+    int found;
+    memset(t, 0, sizeof *t);
+    if (!d) return -1;
+    found = tag_parse(d, n, t);
+    free(d);
+    return found;
+}
+
+static int write_volume_tag(const char *path, double gain)
+{
     struct tag t;
     char v[32];
     int rc;
-    if (!d) return 41;
-    tag_parse(d, n, &t);
-    free(d);
+    if (tag_load(path, &t) < 0) return 41;
     tag_drop(&t, "TXXX", VOLUME_DESC);
     snprintf(v, sizeof v, "%.2f", gain);
     tag_add(&t, "TXXX", VOLUME_DESC, v);
@@ -781,13 +791,9 @@ static void v2_cleanup(void)
 
 static int v2_get(const char *path)
 {
-    size_t n;
-    unsigned char *d = read_file(path, &n);
     struct tag t;
-    int i, k;
-    if (!d) return 41;
-    if (!tag_parse(d, n, &t)) { free(d); return 1; }
-    free(d);
+    int i, k = tag_load(path, &t);
+    if (k <= 0) return k < 0 ? 41 : 1;
     for (k = 0; k < 12; k++) {
         free(v2read[k]);
         v2read[k] = NULL;
@@ -801,13 +807,9 @@ static int v2_get(const char *path)
 
 static int v2_set(const char *path)
 {
-    size_t n;
-    unsigned char *d = read_file(path, &n);
     struct tag t;
     int k, rc;
-    if (!d) return 41;
-    tag_parse(d, n, &t);
-    free(d);
+    if (tag_load(path, &t) < 0) return 41;
     tag_drop(&t, "TDRC", NULL);
     for (k = 0; k < 12; k++) {
         tag_drop(&t, v2ids[k], NULL);
