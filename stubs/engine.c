@@ -4,8 +4,6 @@
  * .wav itself, and plays on a thread paced to real time into a null output device (nothing is
  * heard). Effects that only the device would apply are kept and reported on the debug queue. */
 #define _GNU_SOURCE
-#include <ctype.h>
-#include <errno.h>
 #include <math.h>
 #include <mpg123.h>
 #include <netdb.h>
@@ -223,7 +221,7 @@ static void key_xor(unsigned char *p, size_t n, uint64_t *state)
 
 struct src {
     unsigned char *data;
-    size_t len, cap, pos, base; /* base: stream bytes already dropped from data */
+    size_t len, cap, pos;
     int fd;                     /* >= 0 while an http stream is still being read */
     int stream;
     FILE *save;
@@ -233,12 +231,6 @@ struct src {
 
 static void src_append(struct src *s, const unsigned char *p, size_t n)
 {
-    if (s->pos > (1 << 20) && s->stream) { /* streams never seek back: drop what was read */
-        memmove(s->data, s->data + s->pos, s->len - s->pos);
-        s->base += s->pos;
-        s->len -= s->pos;
-        s->pos = 0;
-    }
     if (s->len + n > s->cap) {
         s->cap = (s->len + n) * 2;
         s->data = realloc(s->data, s->cap);
@@ -289,7 +281,7 @@ static off_t src_seek(void *h, off_t off, int whence)
 {
     struct src *s = h;
     off_t p = whence == SEEK_SET ? off : whence == SEEK_CUR ? (off_t)s->pos + off : (off_t)s->len + off;
-    if (s->stream) return whence == SEEK_CUR && off == 0 ? (off_t)(s->base + s->pos) : -1;
+    if (s->stream) return whence == SEEK_CUR && off == 0 ? (off_t)s->pos : -1;
     if (p < 0 || p > (off_t)s->len) return -1;
     s->pos = p;
     return p;
@@ -716,17 +708,23 @@ static int tag_write(const char *path, const struct tag *t, int keep_tag)
     return ok ? 0 : 42;
 }
 
+/* Whether frame f has this id and, when desc is given, this description (TXXX). */
+static int frame_is(const struct frame *f, const char *id, const char *desc)
+{
+    char *d;
+    int match = !strcmp(f->id, id);
+    if (!match || !desc || !f->len) return match && !desc;
+    d = id3_text(f->data[0], f->data + 1, f->len - 1, NULL);
+    match = !strcmp(d, desc);
+    free(d);
+    return match;
+}
+
 static void tag_drop(struct tag *t, const char *id, const char *desc)
 {
     int i, j;
     for (i = j = 0; i < t->n; i++) {
-        int match = !strcmp(t->f[i].id, id);
-        if (match && desc) {
-            char *d = id3_text(t->f[i].data[0], t->f[i].data + 1, t->f[i].len - 1, NULL);
-            match = !strcmp(d, desc);
-            free(d);
-        }
-        if (match) free(t->f[i].data);
+        if (frame_is(&t->f[i], id, desc)) free(t->f[i].data);
         else t->f[j++] = t->f[i];
     }
     t->n = j;
@@ -740,14 +738,10 @@ static double volume_tag(const unsigned char *d, size_t n)
     int i;
     if (tag_parse(d, n, &t))
         for (i = 0; i < t.n; i++)
-            if (!strcmp(t.f[i].id, "TXXX")) {
-                char *desc = id3_text(t.f[i].data[0], t.f[i].data + 1, t.f[i].len - 1, NULL);
-                if (!strcmp(desc, VOLUME_DESC)) {
-                    char *v = frame_text(&t.f[i]);
-                    g = atof(v);
-                    free(v);
-                }
-                free(desc);
+            if (frame_is(&t.f[i], "TXXX", VOLUME_DESC)) {
+                char *v = frame_text(&t.f[i]);
+                g = atof(v);
+                free(v);
             }
     tag_free(&t);
     return g;
