@@ -52,7 +52,7 @@ namespace MP3NetLibrary {
            string lpParameters, string lpDirectory, int nShowCmd);
 
        
-        static int instance; int already = 0;
+        static int instance; static int dllnumber; int already = 0;
         int dlltoload = 0; int dllfunction = 0;
         bool FinishExecution = false;
         static int TheCRC;
@@ -149,10 +149,10 @@ namespace MP3NetLibrary {
             GetTempPath(300, sb);
             thefilename = sb.ToString();
 
-            // The shared counter makes each live control use its own DLL file name. For example, a
-            // second control on the same form gets a name ending in "2.dll". Dispose decrements
-            // the counter.
-            instance++;
+            // instance counts the live controls, and Dispose decrements it. dllnumber never goes
+            // down, so each control uses its own DLL file name even after another is disposed. For
+            // example, a second control on the same form gets a name ending in "2.dll".
+            instance++; dllnumber++;
 
             thefilename += "ValvaTia\\";
 
@@ -176,9 +176,9 @@ namespace MP3NetLibrary {
             catch { }
 
 
-            // For example, with an assembly file "MP3NetLib.dll" and instance 1, the result is
+            // For example, with an assembly file "MP3NetLib.dll" and number 1, the result is
             // "<temp>\ValvaTia\MP3NetLib_3.1.0.1.dll".
-            thefilename = thefilename + stripfilename() + instance.ToString() + ".dll";
+            thefilename = thefilename + stripfilename() + dllnumber.ToString() + ".dll";
 
             filetodelete = thefilename;
 
@@ -2054,7 +2054,7 @@ namespace MP3NetLibrary {
             }
 
             ret = CallWindowProcString(dllfunction, "intreturn", " ", " ", " ");
-            if (ret > 0){
+            if (ret == 1000){
                 
                 if (Status != null) {
                     StatusEvent e = new StatusEvent();
@@ -2618,7 +2618,7 @@ namespace MP3NetLibrary {
             string normalizationvalue = NormalizationFactor();
             // All file properties are folded into one string. MediaFileSettings fires only when
             // that string changes, for example after a new file opens.
-            Ret2 = (rate + channel + bitrate).ToString() + mpegversion + mpeglayer + mode + isvbr.ToString() + normalizationvalue + usingnormalization.ToString();
+            Ret2 = rate.ToString() + "," + channel.ToString() + "," + bitrate.ToString() + "," + mpegversion + mpeglayer + mode + isvbr.ToString() + normalizationvalue + usingnormalization.ToString();
             if (static_Timer2_Tick_Oldvalue != Ret2)
             {
                 if (MediaFileSettings != null) {
@@ -2732,7 +2732,7 @@ namespace MP3NetLibrary {
             int right;
             right = CallWindowProcint(dllfunction, "getrightchannel", 0, 0, 0);
             
-            static_Timer3_Tick_Thevalue = left.ToString() + right.ToString();
+            static_Timer3_Tick_Thevalue = left.ToString() + "," + right.ToString();
             if (static_Timer3_Tick_Thevalue != static_Timer3_Tick_Oldvalue)
             {
                 if (PeakLevel != null)
@@ -2743,7 +2743,7 @@ namespace MP3NetLibrary {
                     this.PeakLevel(this, peakevent);
                 }
             }
-            static_Timer3_Tick_Oldvalue = left.ToString() + right.ToString();
+            static_Timer3_Tick_Oldvalue = left.ToString() + "," + right.ToString();
             if (EnabledSpec)
             {
                 int f60, f170, f310, f600, f1000, f3000, f6000, f12000, f14000, f16000;

@@ -16,4 +16,19 @@ public class LoadTests
         player.Dispose();
         foreach (string file in extracted) { Assert.False(File.Exists(file)); }
     }
+
+    [Fact]
+    public void AControlMadeAfterAnotherIsDisposedGetsAnEngineOfItsOwn()
+    {
+        RSPMP3Net first = new RSPMP3Net();
+        using (RSPMP3Net second = new RSPMP3Net())
+        {
+            first.Dispose();
+            second.PlayFile(Rig.Data("cbr_stereo.mp3"));
+            RSPMP3Net third = new RSPMP3Net();
+            Assert.Equal("stop", third.GetStatus());
+            third.Dispose();
+            Assert.Equal("play", second.GetStatus());
+        }
+    }
 }
