@@ -58,11 +58,10 @@ namespace MP3NetLibrary {
         static int TheCRC;
         bool EnabledSpec = false;
         int Flagdeopen;
-        int static_OpenFile_Already;
-        int static_PlayFile_Already;
-        int static_timer1_Tick_oldavLue;
-        int static_timer1_Tick_initValue;
-        string static_Timer2_Tick_Oldvalue;
+        int openfilealready;
+        int playfilealready;
+        int oldstatusvalue;
+        string oldmediasettings;
         public delegate void BufferizingEventHandler(object Sender, BufferizingEventArgs e);
         public delegate void DebugInformationEventHandler(object Sender, DebugInformationEventArgs e);
         public delegate void ErrorCodeEventHandler(object sender, ErrorCodeEvent e);
@@ -1477,19 +1476,19 @@ namespace MP3NetLibrary {
         public event FinishedEventHandler Finished;
         /// <summary>
         /// Loads a file without playing it. The "playbackflag" is 0 and Flagdeopen is 1, so status
-        /// reads "stop". The static_OpenFile_Already flag rejects a re-entrant call with error 99.
+        /// reads "stop". The openfilealready flag rejects a re-entrant call with error 99.
         /// Re-entry is possible because event handlers and DoEvents may run during the open.
         /// </summary>
         public void OpenFile(string Inputfile)
         {
             if (0 == dllfunction) { return; }
             checkpassed();
-            if (static_OpenFile_Already == 1)
+            if (openfilealready == 1)
             {
                 PrintError(99);
                 return;
             }
-            static_OpenFile_Already = 1;
+            openfilealready = 1;
             Flagdeopen = 1;
 
 
@@ -1544,7 +1543,7 @@ namespace MP3NetLibrary {
                     this.Finished(this, null);
                 }
                 PrintError(3);
-                static_OpenFile_Already = 0;
+                openfilealready = 0;
                 return;
             }
 
@@ -1559,7 +1558,7 @@ namespace MP3NetLibrary {
             timer1.Enabled = true;
             timer2.Enabled = true;
             timer3.Enabled = true;
-            static_OpenFile_Already = 0;
+            openfilealready = 0;
 
 
         }
@@ -1603,13 +1602,13 @@ namespace MP3NetLibrary {
         {
             if (0 == dllfunction) { return; }
             checkpassed();
-            if (static_PlayFile_Already == 1)
+            if (playfilealready == 1)
             {
 
                 PrintError(99);
                 return;
             }
-            static_PlayFile_Already = 1;
+            playfilealready = 1;
 
             Flagdeopen = 0;
             if (Progress != null)
@@ -1655,7 +1654,7 @@ namespace MP3NetLibrary {
                     this.Finished(this, null);
                 }
                 PrintError(3);
-                static_PlayFile_Already = 0;
+                playfilealready = 0;
                 return;
             }
             // This is set before "open", so that a finish reported by timer1 during the wait loop
@@ -1699,7 +1698,7 @@ namespace MP3NetLibrary {
                 
 
             } while (1 == 1);
-            static_PlayFile_Already = 0;
+            playfilealready = 0;
         }
         public void PlayFromMemoryFileSizeLimit(int Filesize) {
             if (0 == dllfunction) { return; }
@@ -1769,13 +1768,13 @@ namespace MP3NetLibrary {
             bool Wait = false;
             if (0 == dllfunction) { return;}
             checkpassed();
-            if (static_PlayFile_Already == 1)
+            if (playfilealready == 1)
             {
 
                 PrintError(99);
                 return;
             }
-            static_PlayFile_Already = 1;
+            playfilealready = 1;
 
             Flagdeopen = 0;
             if (Progress != null)
@@ -1819,7 +1818,7 @@ namespace MP3NetLibrary {
                     this.Finished(this, null);
                 }
                 PrintError(3);
-                static_PlayFile_Already = 0;
+                playfilealready = 0;
                 return;
             }
             FinishExecution = true;
@@ -1859,7 +1858,7 @@ namespace MP3NetLibrary {
 
 
             } while (1 == 1);
-            static_PlayFile_Already = 0;
+            playfilealready = 0;
         }
         public int Read_ID3_v2_tag() { return 0; }
         public int Read_ID3_v2_tag(string Filename,  ref string Track, ref string title, ref string Artist, ref string Album, ref string Year, ref string Genre, ref string Comment, ref string EncodedBy, ref string URL, ref string Copyright, ref string OriginalArtist, ref string Composer) {
@@ -2326,7 +2325,7 @@ namespace MP3NetLibrary {
 
             // A status event is raised only when the engine's code changes between ticks, so
             // handlers are not flooded every 500 ms.
-            if (static_timer1_Tick_oldavLue != value)
+            if (oldstatusvalue != value)
             {
                 if (1000 == value)
                 {
@@ -2568,11 +2567,7 @@ namespace MP3NetLibrary {
 
 
 			// The code is saved after any end handling, so the next tick compares against it.
-			static_timer1_Tick_oldavLue = value;
-            if (static_timer1_Tick_initValue == 0)
-            {
-                static_timer1_Tick_initValue = 1;
-            }
+			oldstatusvalue = value;
         }
         /// <summary>
         /// The timer stops itself while it works. It polls engine values with DoEvents loops, and
@@ -2585,7 +2580,7 @@ namespace MP3NetLibrary {
             timer2.Enabled = false;
             int value;
             int ret;
-            string Ret2 ;
+            string mediasettings ;
             int rate;
             do
             {
@@ -2618,14 +2613,14 @@ namespace MP3NetLibrary {
             string normalizationvalue = NormalizationFactor();
             // All file properties are folded into one string. MediaFileSettings fires only when
             // that string changes, for example after a new file opens.
-            Ret2 = rate.ToString() + "," + channel.ToString() + "," + bitrate.ToString() + "," + mpegversion + mpeglayer + mode + isvbr.ToString() + normalizationvalue + usingnormalization.ToString();
-            if (static_Timer2_Tick_Oldvalue != Ret2)
+            mediasettings = rate.ToString() + "," + channel.ToString() + "," + bitrate.ToString() + "," + mpegversion + mpeglayer + mode + isvbr.ToString() + normalizationvalue + usingnormalization.ToString();
+            if (oldmediasettings != mediasettings)
             {
                 if (MediaFileSettings != null) {
                     this.MediaFileSettings(this, new MediaFileSettingsEventArgs(rate, channel, bitrate, mpegversion, mpeglayer, mode, isvbr, usingnormalization, normalizationvalue));
                 }
             }
-            static_Timer2_Tick_Oldvalue = Ret2;
+            oldmediasettings = mediasettings;
 
 
             do
@@ -2718,8 +2713,8 @@ namespace MP3NetLibrary {
         public event TimePositionEventHandler TimePosition;
         public event TimePositionMillisecondsEventHandler TimePositionMilliseconds;
         public event MediaFileSettingsEventHandler MediaFileSettings;
-        string static_Timer3_Tick_Thevalue;
-        string static_Timer3_Tick_Oldvalue;
+        string peakvalue;
+        string oldpeakvalue;
         /// <summary>
         /// Runs every 50 ms. PeakLevel fires only when the left and right values change. The
         /// spectrum bands are polled only while EnableSpectrumAnalyzer(true) is in effect.
@@ -2732,8 +2727,8 @@ namespace MP3NetLibrary {
             int right;
             right = CallWindowProcint(dllfunction, "getrightchannel", 0, 0, 0);
             
-            static_Timer3_Tick_Thevalue = left.ToString() + "," + right.ToString();
-            if (static_Timer3_Tick_Thevalue != static_Timer3_Tick_Oldvalue)
+            peakvalue = left.ToString() + "," + right.ToString();
+            if (peakvalue != oldpeakvalue)
             {
                 if (PeakLevel != null)
                 {
@@ -2743,7 +2738,7 @@ namespace MP3NetLibrary {
                     this.PeakLevel(this, peakevent);
                 }
             }
-            static_Timer3_Tick_Oldvalue = left.ToString() + "," + right.ToString();
+            oldpeakvalue = left.ToString() + "," + right.ToString();
             if (EnabledSpec)
             {
                 int f60, f170, f310, f600, f1000, f3000, f6000, f12000, f14000, f16000;
