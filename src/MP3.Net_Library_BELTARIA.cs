@@ -140,8 +140,6 @@ namespace MP3NetLibrary {
             if (already != 0) { return 1; }
             byte[] filedll = Resource1.rspov;
 
-            System.Type thistype = typeof(RSPMP3Net);
-            System.Reflection.Assembly asm = thistype.Assembly;
             string thefilename = "";
             int loadedcorrectly = 0;
             StringBuilder sb = new StringBuilder(300);
@@ -470,7 +468,6 @@ namespace MP3NetLibrary {
         string stripfilename() {
 
             System.Type thistype = typeof(RSPMP3Net);
-            System.Reflection.Assembly asm = thistype.Assembly;
 
            string thefilename = thistype.Assembly.Location;
            string newname = "";
@@ -506,11 +503,6 @@ namespace MP3NetLibrary {
                     controlname = ((System.Reflection.AssemblyTitleAttribute)attr).Title;
                     return controlname;
                 }
-                if (attr.GetType() == typeof(System.Reflection.AssemblyInformationalVersionAttribute))
-                {
-                    string version = ((System.Reflection.AssemblyInformationalVersionAttribute)attr).InformationalVersion;
-
-                }
             }
 
             return controlname;
@@ -532,8 +524,7 @@ namespace MP3NetLibrary {
 
         string getassemblyname() {
             string assemblyname = ControlName();
-            string newname = assemblyname;
-            newname = replacechar(assemblyname);
+            string newname = replacechar(assemblyname);
            
             return newname;
         }
@@ -895,10 +886,7 @@ namespace MP3NetLibrary {
         public void EncryptFile(String Inputfile, String OutPutFile, String Password)
         {
             if (0 == dllfunction) { return; }
-            char acharEx = '\0';
-
-
-            Password += acharEx.ToString();
+            Password += "\0";
 
             CallWindowProcString(dllfunction, "encryptfileok", OutPutFile, " ", "");
             CallWindowProcString(dllfunction, "encryptfileok2", Inputfile, Password, "");
@@ -1336,13 +1324,12 @@ namespace MP3NetLibrary {
         /// </summary>
         public string GetWaveOutDevicesName(int DevNum)
         { if (0 == dllfunction) { return ""; }
-            int value;
-            value = CallWindowProcint(dllfunction, "getnamedevice1", DevNum, 0, 0);
+            CallWindowProcint(dllfunction, "getnamedevice1", DevNum, 0, 0);
 
             StringBuilder buffer = new StringBuilder(300);
             StringBuilder a = new StringBuilder(300);
             StringBuilder b = new StringBuilder(300);
-            value = CallWindowProcStringBuilder(dllfunction, "getnamedevice2", buffer, a, b);
+            CallWindowProcStringBuilder(dllfunction, "getnamedevice2", buffer, a, b);
             return buffer.ToString();
         }
         public void Goto_ValvaTia()
@@ -2201,14 +2188,11 @@ namespace MP3NetLibrary {
         public void UseEncryption(bool eenable, string Password)
         {
             if (0 == dllfunction) { return; }
-            char acharEx = '\0';
-
-
-            Password += acharEx.ToString();
+            Password += "\0";
 
             if (eenable)
             {
-                int kkk = CallWindowProcString(dllfunction, "useencryption", Password, "yes", "");
+                CallWindowProcString(dllfunction, "useencryption", Password, "yes", "");
             }
             else
             {
@@ -2233,9 +2217,9 @@ namespace MP3NetLibrary {
             CallWindowProcString(dllfunction, "wv1Artist", Artist, "", "");
             CallWindowProcString(dllfunction, "wv1Album", Album, "", "");
             CallWindowProcString(dllfunction, "wv1Year", Year, "", "");
-            Track = CallWindowProcint(dllfunction, "wv1Track", Track, 0, 0);
+            CallWindowProcint(dllfunction, "wv1Track", Track, 0, 0);
             CallWindowProcString(dllfunction, "wv1Comment", Comment, "", "");
-            Genre = CallWindowProcint(dllfunction, "wv1Genre", Genre, 0, 0);
+            CallWindowProcint(dllfunction, "wv1Genre", Genre, 0, 0);
 
 
 
@@ -2823,7 +2807,6 @@ namespace MP3NetLibrary {
             }
             else
             {
-                sSrc.Trim();
                 return 0;
             }
         }
@@ -2879,35 +2862,20 @@ namespace MP3NetLibrary {
             {
                 return str;
             }
-            char[] achar;
-            char[] achar1 = new char[1];
-            achar1[0] = ' ';
-            achar = achar1;
-            return str.TrimStart(achar);
+            return str.TrimStart(' ');
         }
         public string vb6_RTrim(string str)
         {
-            try
+            if ((str != null) && (str.Length != 0))
             {
-                if ((str != null) && (str.Length != 0))
+                char Ch = str[str.Length - 1];
+                if (Ch != ' ')
                 {
-                    char Ch = str[str.Length - 1];
-                    if (Ch != ' ')
-                    {
-                        return str;
-                    }
-                    char[] achar;
-                    char[] achar1 = new char[1];
-                    achar1[0] = ' ';
-                    achar = achar1;
-                    return str.TrimEnd(achar);
+                    return str;
                 }
-                return "";
+                return str.TrimEnd(' ');
             }
-            catch (Exception exception1)
-            {
-                throw exception1;
-            }
+            return "";
         }
         /// <summary>
         /// Start is 1-based as in VB6. A start beyond the end gives "", and a length past the end
@@ -3042,7 +3010,7 @@ namespace MP3NetLibrary {
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(0)))), ((int)(((byte)(0)))), ((int)(((byte)(192)))));
+            this.BackColor = System.Drawing.Color.FromArgb(0, 0, 192);
             this.BackgroundImage = MP3NetLibrary.Properties.Resources.imagem;
             this.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
             this.MaximumSize = new System.Drawing.Size(40, 40);
