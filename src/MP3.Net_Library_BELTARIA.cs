@@ -1061,11 +1061,11 @@ namespace MP3NetLibrary {
         /// </summary>
         private string VB_Left(string a, int len) {
             int t;
-            string asd = "";
+            string ret = "";
             for (t = 0; t < len; t++) {
-                asd += a[t].ToString();
+                ret += a[t].ToString();
             }
-            return asd;
+            return ret;
         }
 
         public string GetLengthString {
@@ -2766,19 +2766,19 @@ namespace MP3NetLibrary {
             if (0 == dllfunction) { return; }
 
             timer4.Enabled = false;
-            int s;
+            int position;
             do
             {
-                s = CallWindowProcint(dllfunction, "getplaybackposition", 0, 0, 0);
-                if (-1 != s) { break; }
+                position = CallWindowProcint(dllfunction, "getplaybackposition", 0, 0, 0);
+                if (-1 != position) { break; }
                 Application.DoEvents();
-            } while (-1 == s);
+            } while (-1 == position);
 
-            int jj;
-                    jj = CallWindowProcint(dllfunction, "getthepauseflag_", 0, 0, 0);
-                    if (0 == jj) {
+            int pauseflag;
+                    pauseflag = CallWindowProcint(dllfunction, "getthepauseflag_", 0, 0, 0);
+                    if (0 == pauseflag) {
                         if (PlayBackPosition != null) {
-                            PlayBackPositionEventArgs b = new PlayBackPositionEventArgs(s);
+                            PlayBackPositionEventArgs b = new PlayBackPositionEventArgs(position);
                             this.PlayBackPosition(this, b);
                         }
                     }
@@ -2824,12 +2824,12 @@ namespace MP3NetLibrary {
             {
                 return "";
             }
-            int Len2 = str.Length;
-            if (Length >= Len2)
+            int strlength = str.Length;
+            if (Length >= strlength)
             {
                 return str;
             }
-            return str.Substring(Len2 - Length, Length);
+            return str.Substring(strlength - Length, Length);
         }
         public string vb6_Left(string str, int Length)
         {
@@ -2895,12 +2895,12 @@ namespace MP3NetLibrary {
             {
                 return "";
             }
-            int Len2 = str.Length;
-            if (Start > Len2)
+            int strlength = str.Length;
+            if (Start > strlength)
             {
                 return "";
             }
-            if ((Start + Length) > Len2)
+            if ((Start + Length) > strlength)
             {
                 return str.Substring(Start - 1);
             }
@@ -2912,8 +2912,8 @@ namespace MP3NetLibrary {
             {
                 return "";
             }
-            int Len2 = Expression.Length;
-            if (Len2 == 0)
+            int strlength = Expression.Length;
+            if (strlength == 0)
             {
                 return "";
             }
